@@ -1,0 +1,158 @@
+using System;
+using System.Linq;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+
+namespace Obtanix.DataAccess
+{
+    /// <summary>
+    /// An array parameter over its value cache.
+    /// </summary>
+    [Serializable]
+    public class ArrayParameter : ParameterBase, IArrayParameter
+    {
+        private readonly IArrayParameterValueCache _cache;
+        private readonly ParameterDescriptor _descriptor;
+
+        public ArrayParameter(IArrayParameterValueCache cache, ParameterDescriptor descriptor, IParameterDocument parameterDocument)
+        {
+            _cache = cache;
+            _descriptor = descriptor;
+        }
+
+        public ParameterDescriptor Descriptor { get { return _descriptor; } }
+        public override ParameterName Name { get { return _descriptor.Name; } }
+        public override bool IsHidden { get { return _descriptor.Access.IsHidden(); } }
+        public override bool IsValued { get { return _cache.IsValued; } }
+        public int Size { get { return _cache.Size; } }
+        public TextValue TextValue { get { return _cache.TextValue; } }
+        public override bool HasChanges { get { return _cache.HasChanges; } }
+
+        public override void ClearChanges()
+        {
+            _cache.ClearChanges();
+        }
+
+        protected override void Listen(bool listen)
+        {
+            if (listen)
+            {
+                _cache.ValueUpdated += SourceUpdated;
+            }
+            else
+            {
+                _cache.ValueUpdated -= SourceUpdated;
+            }
+        }
+
+        public void UpdateValue(int priority)
+        {
+            _cache.UpdateValue(priority);
+        }
+
+        public override void AbortWriteRequest()
+        {
+            _cache.AbortWriteRequest();
+        }
+
+        public void WriteValues(uint beginIndex, TextValue[] values, WriteFinishedDelegate writeFinished, object writeLock)
+        {
+            _cache.WriteValues(beginIndex, values, writeFinished, 250, writeLock);
+        }
+
+        public void WriteValues2(uint beginIndex, TextValue[] values, WriteFinishedDelegate writeFinished, int priority, object writeLock)
+        {
+            _cache.WriteValues2(beginIndex, values, writeFinished, priority, writeLock);
+        }
+
+        public override void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
+        {
+            parameterDocument.GetArrayParameter(Name).WriteValues(0, TextValue.Elements, writeFinished, null);
+        }
+    }
+
+    /// <summary>
+    /// A lookup table: an output array and its index arrays.
+    /// </summary>
+    [Serializable]
+    public class LookupTableParameter : ParameterBase
+    {
+        private readonly LookupTableDescriptor _descriptor;
+        private readonly IArrayParameter _outputArray;
+        private readonly IArrayParameter[] _indexArrays;
+
+        public LookupTableParameter(LookupTableDescriptor descriptor, IArrayParameter outputArray, IArrayParameter[] indexArrays)
+        {
+            _descriptor = descriptor;
+            _outputArray = outputArray;
+            _indexArrays = indexArrays;
+        }
+
+        public LookupTableDescriptor Descriptor { get { return _descriptor; } }
+        public IArrayParameter OutputArray { get { return _outputArray; } }
+        public IArrayParameter[] IndexArrays { get { return _indexArrays; } }
+
+        private IArrayParameter[] Arrays
+        {
+            get { return new[] { _outputArray }.Concat(_indexArrays).ToArray(); }
+        }
+
+        public override ParameterName Name { get { return _descriptor.Name; } }
+        public override bool IsHidden { get { return _outputArray.IsHidden; } }
+        public override bool IsValued { get { return Arrays.All(array => array.IsValued); } }
+        public override bool HasChanges { get { return Arrays.OfType<ParameterBase>().Any(array => array.HasChanges); } }
+
+        public override void ClearChanges()
+        {
+            foreach (ParameterBase array in Arrays.OfType<ParameterBase>())
+            {
+                array.ClearChanges();
+            }
+        }
+
+        protected override void Listen(bool listen)
+        {
+            foreach (IArrayParameter array in Arrays)
+            {
+                if (listen)
+                {
+                    array.ValueUpdated += SourceUpdated;
+                }
+                else
+                {
+                    array.ValueUpdated -= SourceUpdated;
+                }
+            }
+        }
+
+        public override void AbortWriteRequest()
+        {
+            foreach (IArrayParameter array in Arrays)
+            {
+                array.AbortWriteRequest();
+            }
+        }
+
+        /// <summary>
+        /// Writes every array; writeFinished follows the last one, with success only if all
+        /// succeeded.
+        /// </summary>
+        public override void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
+        {
+            IArrayParameter[] arrays = Arrays;
+            int pending = arrays.Length;
+            bool succeeded = true;
+            foreach (IArrayParameter array in arrays)
+            {
+                array.WriteValue(parameterDocument, delegate (bool arraySucceeded)
+                {
+                    succeeded &= arraySucceeded;
+                    if (--pending == 0 && writeFinished != null)
+                    {
+                        writeFinished(succeeded);
+                    }
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using Obtanix.Sid;
+using Obtanix.Sid.Descriptors;
+
+namespace Obtanix.DataAccess
+{
+    /// <summary>
+    /// Common part of the parameter kinds: ValueUpdated follows the parameter's source (its value
+    /// cache, or the parameter it is derived from), and listens to it only while it has handlers
+    /// of its own, so a derived parameter is told after the handlers that came to its source first.
+    /// </summary>
+    [Serializable]
+    public abstract class ParameterBase : IParameter
+    {
+        [NonSerialized]
+        private Action<IParameter> _valueUpdated;
+
+        public abstract ParameterName Name { get; }
+        public abstract bool IsHidden { get; }
+        public abstract bool IsValued { get; }
+
+        /// <summary>
+        /// Whether the value changed since ClearChanges; a derived parameter holds no value of its
+        /// own, and its source tracks the change.
+        /// </summary>
+        public virtual bool HasChanges
+        {
+            get { return false; }
+        }
+
+        public virtual void ClearChanges()
+        {
+        }
+
+        public event Action<IParameter> ValueUpdated
+        {
+            add
+            {
+                if (_valueUpdated == null)
+                {
+                    Listen(true);
+                }
+                _valueUpdated += value;
+            }
+            remove
+            {
+                _valueUpdated -= value;
+                if (_valueUpdated == null)
+                {
+                    Listen(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts or stops listening to the source's update event.
+        /// </summary>
+        protected abstract void Listen(bool listen);
+
+        protected void SourceUpdated()
+        {
+            Action<IParameter> handlers = _valueUpdated;
+            if (handlers != null)
+            {
+                handlers(this);
+            }
+        }
+
+        protected void SourceUpdated(IParameter source)
+        {
+            SourceUpdated();
+        }
+
+        public abstract void AbortWriteRequest();
+        public abstract void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished);
+    }
+
+    /// <summary>
+    /// Common part of the basic parameter kinds: a single value described by a ParameterDescriptor.
+    /// </summary>
+    [Serializable]
+    public abstract class BasicParameterBase : ParameterBase, IBasicParameter
+    {
+        private readonly ParameterDescriptor _descriptor;
+
+        protected BasicParameterBase(ParameterDescriptor descriptor)
+        {
+            _descriptor = descriptor;
+        }
+
+        public ParameterDescriptor Descriptor { get { return _descriptor; } }
+        public override ParameterName Name { get { return _descriptor.Name; } }
+        public override bool IsHidden { get { return _descriptor.Access.IsHidden(); } }
+        public override bool IsValued { get { return TextValue != null && TextValue.AsString() != null; } }
+        public abstract TextValue TextValue { get; }
+        public abstract bool IsDerived { get; }
+
+        public bool IsValidValue(TextValue value)
+        {
+            return _descriptor.CanParse(value);
+        }
+
+        public void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, object writeLock)
+        {
+            WriteValue(value, writeFinished, 250, writeLock);
+        }
+
+        public abstract void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock);
+        public abstract void WriteValue2(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock);
+
+        public override void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished)
+        {
+            parameterDocument.Parameter(Name).WriteValue(TextValue, writeFinished, null);
+        }
+    }
+}

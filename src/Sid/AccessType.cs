@@ -1,0 +1,34 @@
+using System;
+
+namespace Obtanix.Sid
+{
+    /// <summary>
+    /// How a parameter may be reached: read, written, and whether it is shown to the user.
+    /// </summary>
+    [Flags]
+    [Serializable]
+    public enum AccessType
+    {
+        None = 0,
+        Read = 1,
+        Write = 2,
+        ReadWrite = Read | Write,
+        Invisible = 4
+    }
+
+    public static class AccessTypeExtensions
+    {
+        /// <summary>
+        /// The same access, not shown to the user.
+        /// </summary>
+        public static AccessType Hidden(this AccessType access)
+        {
+            return access | AccessType.Invisible;
+        }
+
+        public static bool IsHidden(this AccessType access)
+        {
+            return (access & AccessType.Invisible) != 0;
+        }
+    }
+}
