@@ -9,7 +9,7 @@ namespace Obtanix.DataAccess
     [Serializable]
     public class LogicManagerValue
     {
-        private readonly IConvertible[] _fields;
+        private readonly object[] _fields;
 
         /// <summary>
         /// A new value starts from the descriptor's initial fields.
@@ -24,13 +24,13 @@ namespace Obtanix.DataAccess
         /// </summary>
         public LogicManagerValue(LogicManagerValue original, LogicManagerDescriptor descriptor, uint fieldIndex, IConvertible fieldValue)
         {
-            _fields = original != null ? (IConvertible[])original._fields.Clone() : descriptor.InitialFields;
+            _fields = original != null ? (object[])original._fields.Clone() : descriptor.InitialFields;
             _fields[fieldIndex] = fieldValue;
         }
 
         public IConvertible this[uint fieldIndex]
         {
-            get { return _fields[fieldIndex]; }
+            get { return (IConvertible)_fields[fieldIndex]; }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Obtanix.Sid.Descriptors;
 
 namespace Obtanix.Sid
@@ -12,13 +13,15 @@ namespace Obtanix.Sid
     {
         private readonly ParameterName _name;
         private readonly string _communicationProperties;
-        private readonly IConvertible[] _initialFields;
+        // object[], not IConvertible[]: Mono's BinaryFormatter can't read back an array of an
+        // interface type that holds boxed numbers.
+        private readonly object[] _initialFields;
 
         public LogicManagerDescriptor(string name, string communicationProperties, IConvertible[] initialFields)
         {
             _name = new ParameterName(name);
             _communicationProperties = communicationProperties;
-            _initialFields = initialFields;
+            _initialFields = initialFields.Cast<object>().ToArray();
         }
 
         public ParameterName Name
@@ -34,9 +37,9 @@ namespace Obtanix.Sid
         /// <summary>
         /// A copy of the initial field values, so a new value can't change the descriptor.
         /// </summary>
-        public IConvertible[] InitialFields
+        public object[] InitialFields
         {
-            get { return (IConvertible[])_initialFields.Clone(); }
+            get { return (object[])_initialFields.Clone(); }
         }
     }
 }
