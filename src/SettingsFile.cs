@@ -323,7 +323,7 @@ namespace Obtanix.Settings
 
         /// <summary>
         /// Writes the file to FilePath and reports through the delegates, invoked through the
-        /// synchronize object when it requires it.
+        /// synchronize object when there is one.
         /// </summary>
         public void Save(SaveFinishedDelegate saveFinished, SaveFailedDelegate saveFailed, ISynchronizeInvoke synchronizeObject)
         {
@@ -350,7 +350,7 @@ namespace Obtanix.Settings
             {
                 return;
             }
-            if (synchronizeObject != null && synchronizeObject.InvokeRequired)
+            if (synchronizeObject != null)
             {
                 synchronizeObject.Invoke(report, arguments);
             }
