@@ -26,33 +26,11 @@ namespace Obtanix.DataAccess
         public override bool IsValued { get { return _cache.IsValued; } }
         public int Size { get { return _cache.Size; } }
         public TextValue TextValue { get { return _cache.TextValue; } }
-        public override bool HasChanges { get { return _cache.HasChanges; } }
-
-        public override void ClearChanges()
-        {
-            _cache.ClearChanges();
-        }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _cache.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _cache.ValueUpdated -= SourceUpdated;
-            }
-        }
+        protected override IParameterValueCache Cache { get { return _cache; } }
 
         public void UpdateValue(int priority)
         {
             _cache.UpdateValue(priority);
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _cache.AbortWriteRequest();
         }
 
         public void WriteValues(uint beginIndex, TextValue[] values, WriteFinishedDelegate writeFinished, object writeLock)

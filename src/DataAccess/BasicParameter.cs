@@ -22,29 +22,7 @@ namespace Obtanix.DataAccess
         public override TextValue TextValue { get { return _cache.TextValue; } }
         public override bool IsValued { get { return _cache.IsValued; } }
         public override bool IsDerived { get { return false; } }
-        public override bool HasChanges { get { return _cache.HasChanges; } }
-
-        public override void ClearChanges()
-        {
-            _cache.ClearChanges();
-        }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _cache.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _cache.ValueUpdated -= SourceUpdated;
-            }
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _cache.AbortWriteRequest();
-        }
+        protected override IParameterValueCache Cache { get { return _cache; } }
 
         public override void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock)
         {
@@ -87,23 +65,7 @@ namespace Obtanix.DataAccess
         }
 
         public override bool IsDerived { get { return true; } }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _baseParameter.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _baseParameter.ValueUpdated -= SourceUpdated;
-            }
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _baseParameter.AbortWriteRequest();
-        }
+        protected override IParameter Source { get { return _baseParameter; } }
 
         private TextValue NewBaseValue(TextValue value)
         {
@@ -143,23 +105,7 @@ namespace Obtanix.DataAccess
 
         public override TextValue TextValue { get { return _baseParameter.TextValue; } }
         public override bool IsDerived { get { return true; } }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _baseParameter.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _baseParameter.ValueUpdated -= SourceUpdated;
-            }
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _baseParameter.AbortWriteRequest();
-        }
+        protected override IParameter Source { get { return _baseParameter; } }
 
         public override void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock)
         {
@@ -195,23 +141,7 @@ namespace Obtanix.DataAccess
         }
 
         public override bool IsDerived { get { return true; } }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _structure.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _structure.ValueUpdated -= SourceUpdated;
-            }
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _structure.AbortWriteRequest();
-        }
+        protected override IParameter Source { get { return _structure; } }
 
         public override void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock)
         {

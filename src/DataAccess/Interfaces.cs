@@ -51,49 +51,44 @@ namespace Obtanix.DataAccess
         void UpdateValue(int priority);
     }
 
-    public interface IBasicParameterValueCache : IUpdateValue
+    /// <summary>
+    /// What every value cache gives its parameter.
+    /// </summary>
+    public interface IParameterValueCache : IUpdateValue
     {
         event Action ValueUpdated;
-        TextValue TextValue { get; }
-        bool IsValued { get; }
         bool HasChanges { get; }
         void ClearChanges();
         void AbortWriteRequest();
+    }
+
+    public interface IBasicParameterValueCache : IParameterValueCache
+    {
+        TextValue TextValue { get; }
+        bool IsValued { get; }
         void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock = null);
         void WriteValue2(TextValue value, WriteFinishedDelegate writeFinished, int priority, object writeLock = null);
     }
 
-    public interface IArrayParameterValueCache : IUpdateValue
+    public interface IArrayParameterValueCache : IParameterValueCache
     {
-        event Action ValueUpdated;
         int Size { get; }
         TextValue TextValue { get; }
         bool IsValued { get; }
-        bool HasChanges { get; }
-        void ClearChanges();
-        void AbortWriteRequest();
         void WriteValues(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null);
         void WriteValues2(uint beginIndex, TextValue[] newValues, WriteFinishedDelegate writeFinished, int priority, object writeLock = null);
     }
 
-    public interface IStructureParameterValueCache : IUpdateValue
+    public interface IStructureParameterValueCache : IParameterValueCache
     {
-        event Action ValueUpdated;
         TextValue TextValue { get; }
         bool IsValued { get; }
-        bool HasChanges { get; }
-        void ClearChanges();
-        void AbortWriteRequest();
         void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority);
     }
 
-    public interface ILogicManagerParameterValueCache : IUpdateValue
+    public interface ILogicManagerParameterValueCache : IParameterValueCache
     {
-        event Action ValueUpdated;
         LogicManagerValue Value { get; }
-        bool HasChanges { get; }
-        void ClearChanges();
-        void AbortWriteRequest();
         void WriteValue(LogicManagerValue value, WriteFinishedDelegate writeFinished, int priority);
     }
 

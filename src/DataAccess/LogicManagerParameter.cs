@@ -23,7 +23,7 @@ namespace Obtanix.DataAccess
         public override ParameterName Name { get { return _descriptor.Name; } }
         public override bool IsHidden { get { return false; } }
         public override bool IsValued { get { return _cache.Value != null; } }
-        public override bool HasChanges { get { return _cache.HasChanges; } }
+        protected override IParameterValueCache Cache { get { return _cache; } }
 
         public LogicManagerValue Value
         {
@@ -31,31 +31,9 @@ namespace Obtanix.DataAccess
             set { _cache.WriteValue(value, null, 250); }
         }
 
-        public override void ClearChanges()
-        {
-            _cache.ClearChanges();
-        }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _cache.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _cache.ValueUpdated -= SourceUpdated;
-            }
-        }
-
         public void UpdateValue(int priority)
         {
             _cache.UpdateValue(priority);
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _cache.AbortWriteRequest();
         }
 
         public void WriteValue(LogicManagerValue value, WriteFinishedDelegate writeFinished, object writeLock)

@@ -20,16 +20,36 @@ namespace Obtanix.DataAccess
         public abstract bool IsValued { get; }
 
         /// <summary>
+        /// The value cache this parameter is over; a derived parameter has none.
+        /// </summary>
+        protected virtual IParameterValueCache Cache
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The parameter a derived parameter takes its value from.
+        /// </summary>
+        protected virtual IParameter Source
+        {
+            get { return null; }
+        }
+
+        /// <summary>
         /// Whether the value changed since ClearChanges; a derived parameter holds no value of its
         /// own, and its source tracks the change.
         /// </summary>
         public virtual bool HasChanges
         {
-            get { return false; }
+            get { return Cache != null && Cache.HasChanges; }
         }
 
         public virtual void ClearChanges()
         {
+            if (Cache != null)
+            {
+                Cache.ClearChanges();
+            }
         }
 
         public event Action<IParameter> ValueUpdated
@@ -53,9 +73,27 @@ namespace Obtanix.DataAccess
         }
 
         /// <summary>
-        /// Starts or stops listening to the source's update event.
+        /// Starts or stops listening to the cache's or the source's update event.
         /// </summary>
-        protected abstract void Listen(bool listen);
+        protected virtual void Listen(bool listen)
+        {
+            if (Cache != null && listen)
+            {
+                Cache.ValueUpdated += SourceUpdated;
+            }
+            else if (Cache != null)
+            {
+                Cache.ValueUpdated -= SourceUpdated;
+            }
+            else if (listen)
+            {
+                Source.ValueUpdated += SourceUpdated;
+            }
+            else
+            {
+                Source.ValueUpdated -= SourceUpdated;
+            }
+        }
 
         protected void SourceUpdated()
         {
@@ -71,7 +109,18 @@ namespace Obtanix.DataAccess
             SourceUpdated();
         }
 
-        public abstract void AbortWriteRequest();
+        public virtual void AbortWriteRequest()
+        {
+            if (Cache != null)
+            {
+                Cache.AbortWriteRequest();
+            }
+            else
+            {
+                Source.AbortWriteRequest();
+            }
+        }
+
         public abstract void WriteValue(IParameterDocument parameterDocument, WriteFinishedDelegate writeFinished);
     }
 

@@ -24,29 +24,7 @@ namespace Obtanix.DataAccess
         public override bool IsHidden { get { return false; } }
         public override bool IsValued { get { return _cache.IsValued; } }
         public TextValue TextValue { get { return _cache.TextValue; } }
-        public override bool HasChanges { get { return _cache.HasChanges; } }
-
-        public override void ClearChanges()
-        {
-            _cache.ClearChanges();
-        }
-
-        protected override void Listen(bool listen)
-        {
-            if (listen)
-            {
-                _cache.ValueUpdated += SourceUpdated;
-            }
-            else
-            {
-                _cache.ValueUpdated -= SourceUpdated;
-            }
-        }
-
-        public override void AbortWriteRequest()
-        {
-            _cache.AbortWriteRequest();
-        }
+        protected override IParameterValueCache Cache { get { return _cache; } }
 
         public void WriteValue(TextValue value, WriteFinishedDelegate writeFinished, int priority)
         {
