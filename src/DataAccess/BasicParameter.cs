@@ -46,7 +46,7 @@ namespace Obtanix.DataAccess
         public BitFieldParameter(ParameterDescriptor descriptor, INumericParameter baseParameter)
             : base(descriptor)
         {
-            _baseParameter = baseParameter;
+            _baseParameter = Required(baseParameter, descriptor.Name);
         }
 
         private long Mask
@@ -100,7 +100,7 @@ namespace Obtanix.DataAccess
         public ComputedParameter(ParameterDescriptor descriptor, IParameterDocument parameterDocument)
             : base(descriptor)
         {
-            _baseParameter = parameterDocument.Parameter(descriptor.ExpressionDescriptor.ParameterName);
+            _baseParameter = Required(parameterDocument.Parameter(descriptor.ExpressionDescriptor.ParameterName), descriptor.Name);
         }
 
         public override TextValue TextValue { get { return _baseParameter.TextValue; } }
@@ -131,7 +131,7 @@ namespace Obtanix.DataAccess
         public StructureFieldParameter(StructureFieldParameterDescriptor descriptor, StructureParameter baseParameter, IParameterDocument parameterDocument)
             : base(descriptor)
         {
-            _structure = baseParameter;
+            _structure = Required(baseParameter, descriptor.Name);
             _fieldIndex = descriptor.FieldIndex;
         }
 

@@ -137,6 +137,18 @@ namespace Obtanix.DataAccess
             _descriptor = descriptor;
         }
 
+        /// <summary>
+        /// The source of a derived parameter, which must be in the document already.
+        /// </summary>
+        protected static T Required<T>(T source, ParameterName name) where T : class
+        {
+            if (source == null)
+            {
+                throw new ArgumentException("The base parameter of " + name + " is not in the document.");
+            }
+            return source;
+        }
+
         public ParameterDescriptor Descriptor { get { return _descriptor; } }
         public override ParameterName Name { get { return _descriptor.Name; } }
         public override bool IsHidden { get { return _descriptor.Access.IsHidden(); } }
