@@ -131,13 +131,23 @@ namespace Obtanix.Settings
 
         /// <summary>
         /// Adds the setting, replacing one of the same name; a derived setting needs its base in
-        /// the file already, and takes its value from it.
+        /// the file already, and takes its value from it. Replacing a setting rebuilds the derived
+        /// settings, which were built over the setting replaced.
         /// </summary>
         public IParameter AddSetting(ParameterDescriptor descriptor, TextValue value)
         {
+            bool replacing = GetIParameter(descriptor.Name) != null;
             RemoveSetting(descriptor.Name);
             IParameter setting = ParameterBuilder.CreateSettingParameter(descriptor, this, value);
-            return Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting);
+            Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting);
+            if (replacing)
+            {
+                foreach (IBasicParameter derived in _parameters.Values.OfType<IBasicParameter>().Where(parameter => parameter.IsDerived && parameter != setting).ToList())
+                {
+                    _parameters[derived.Name] = ParameterBuilder.CreateSettingParameter(derived.Descriptor, this, null);
+                }
+            }
+            return setting;
         }
 
         public IParameter AddSetting(StructureParameterDescriptor descriptor)
