@@ -70,7 +70,10 @@ namespace Obtanix.DataAccess
         public IArrayParameter OutputArray { get { return _outputArray; } }
         public IArrayParameter[] IndexArrays { get { return _indexArrays; } }
 
-        private IArrayParameter[] Arrays
+        /// <summary>
+        /// The output array, then the index arrays.
+        /// </summary>
+        public IArrayParameter[] Arrays
         {
             get { return new[] { _outputArray }.Concat(_indexArrays).ToArray(); }
         }

@@ -212,7 +212,7 @@ namespace Obtanix.DeviceStub
         public IArrayParameter GetArrayParameter(ParameterName name)
         {
             return (IArrayParameter)_arrayParameters[name] ?? _lookupTableParameters.Values.Cast<LookupTableParameter>()
-                .SelectMany(table => new[] { table.OutputArray }.Concat(table.IndexArrays))
+                .SelectMany(table => table.Arrays)
                 .FirstOrDefault(array => array.Name.Equals(name));
         }
 
