@@ -1,3 +1,4 @@
+// Part of the stand-in for a device (see DeviceStandIn.cs): its value caches. Not a real device.
 using System;
 using System.Linq;
 using Obtanix.DataAccess;
