@@ -131,15 +131,52 @@ namespace Obtanix.Settings
 
         /// <summary>
         /// Adds the setting, replacing one of the same name; a derived setting needs its base in
-        /// the file already, and takes its value from it. Replacing a setting rebuilds the derived
-        /// settings, which were built over the setting replaced.
+        /// the file already, and takes its value from it.
         /// </summary>
         public IParameter AddSetting(ParameterDescriptor descriptor, TextValue value)
         {
-            bool replacing = GetIParameter(descriptor.Name) != null;
-            RemoveSetting(descriptor.Name);
+            bool replacing = Remove(descriptor.Name);
             IParameter setting = ParameterBuilder.CreateSettingParameter(descriptor, this, value);
-            Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting);
+            return Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting, replacing);
+        }
+
+        public IParameter AddSetting(StructureParameterDescriptor descriptor)
+        {
+            return AddSetting(descriptor, descriptor.InitialValue);
+        }
+
+        public IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value)
+        {
+            bool replacing = Remove(descriptor.Name);
+            return Store(_structureParameters, new StructureParameter(new StructureParameterValueCache(descriptor, value), descriptor), replacing);
+        }
+
+        public IParameter AddSetting(LookupTableDescriptor descriptor)
+        {
+            bool replacing = Remove(descriptor.Name);
+            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this), replacing);
+        }
+
+        public IParameter AddSetting(LookupTableDescriptor descriptor, TextValue outputValue, IList<TextValue> indexValues)
+        {
+            bool replacing = Remove(descriptor.Name);
+            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this, outputValue, indexValues), replacing);
+        }
+
+        public ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor)
+        {
+            bool replacing = Remove(descriptor.Name);
+            return (ILogicManagerParameter)Store(_logicManagerParameters, new LogicManagerParameter(new LogicManagerParameterValueCache(descriptor), descriptor), replacing);
+        }
+
+        /// <summary>
+        /// Stores the setting. When it replaces one, the derived settings are built again, since
+        /// they were built over the setting replaced (a base, or a structure of fields).
+        /// </summary>
+        private IParameter Store(OrderedDictionary collection, IParameter setting, bool replacing)
+        {
+            collection[setting.Name] = setting;
+            _changed = true;
             if (replacing)
             {
                 foreach (IBasicParameter derived in _parameters.Values.OfType<IBasicParameter>().Where(parameter => parameter.IsDerived && parameter != setting).ToList())
@@ -150,49 +187,23 @@ namespace Obtanix.Settings
             return setting;
         }
 
-        public IParameter AddSetting(StructureParameterDescriptor descriptor)
-        {
-            return AddSetting(descriptor, descriptor.InitialValue);
-        }
-
-        public IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value)
-        {
-            RemoveSetting(descriptor.Name);
-            return Store(_structureParameters, new StructureParameter(new StructureParameterValueCache(descriptor, value), descriptor));
-        }
-
-        public IParameter AddSetting(LookupTableDescriptor descriptor)
-        {
-            RemoveSetting(descriptor.Name);
-            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this));
-        }
-
-        public IParameter AddSetting(LookupTableDescriptor descriptor, TextValue outputValue, IList<TextValue> indexValues)
-        {
-            RemoveSetting(descriptor.Name);
-            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this, outputValue, indexValues));
-        }
-
-        public ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor)
-        {
-            RemoveSetting(descriptor.Name);
-            return (ILogicManagerParameter)Store(_logicManagerParameters, new LogicManagerParameter(new LogicManagerParameterValueCache(descriptor), descriptor));
-        }
-
-        private IParameter Store(OrderedDictionary collection, IParameter setting)
-        {
-            collection[setting.Name] = setting;
-            _changed = true;
-            return setting;
-        }
-
         public void RemoveSetting(ParameterName name)
         {
+            Remove(name);
+        }
+
+        /// <summary>
+        /// Removes the setting of that name; true when there was one.
+        /// </summary>
+        private bool Remove(ParameterName name)
+        {
+            bool removed = false;
             foreach (OrderedDictionary collection in Collections.Where(collection => collection.Contains(name)))
             {
                 collection.Remove(name);
-                _changed = true;
+                removed = _changed = true;
             }
+            return removed;
         }
 
         public IParameter GetIParameter(ParameterName name)
@@ -224,9 +235,7 @@ namespace Obtanix.Settings
         /// </summary>
         public IArrayParameter GetArrayParameter(ParameterName name)
         {
-            return (IArrayParameter)_arrayParameters[name] ?? _lookupTableParameters.Values.Cast<LookupTableParameter>()
-                .SelectMany(table => table.Arrays)
-                .FirstOrDefault(array => array.Name.Equals(name));
+            return (IArrayParameter)_arrayParameters[name] ?? LookupTableParameter.FindArray(_lookupTableParameters.Values, name);
         }
 
         public StructureParameter GetStructureParameter(ParameterName name)

@@ -71,9 +71,17 @@ namespace Obtanix.DataAccess
         public IArrayParameter[] IndexArrays { get { return _indexArrays; } }
 
         /// <summary>
+        /// The output or index array of that name among the lookup tables.
+        /// </summary>
+        public static IArrayParameter FindArray(System.Collections.ICollection lookupTables, ParameterName name)
+        {
+            return lookupTables.Cast<LookupTableParameter>().SelectMany(table => table.Arrays).FirstOrDefault(array => array.Name.Equals(name));
+        }
+
+        /// <summary>
         /// The output array, then the index arrays.
         /// </summary>
-        public IArrayParameter[] Arrays
+        private IArrayParameter[] Arrays
         {
             get { return new[] { _outputArray }.Concat(_indexArrays).ToArray(); }
         }

@@ -211,9 +211,7 @@ namespace Obtanix.DeviceStub
         /// </summary>
         public IArrayParameter GetArrayParameter(ParameterName name)
         {
-            return (IArrayParameter)_arrayParameters[name] ?? _lookupTableParameters.Values.Cast<LookupTableParameter>()
-                .SelectMany(table => table.Arrays)
-                .FirstOrDefault(array => array.Name.Equals(name));
+            return (IArrayParameter)_arrayParameters[name] ?? LookupTableParameter.FindArray(_lookupTableParameters.Values, name);
         }
 
         public StructureParameter GetStructureParameter(ParameterName name)

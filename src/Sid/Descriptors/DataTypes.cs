@@ -235,6 +235,11 @@ namespace Obtanix.Sid.Descriptors
         /// </summary>
         public TextValue UserToDevice(TextValue userValue)
         {
+            return ElementsInDeviceForm(userValue);
+        }
+
+        internal static TextValue ElementsInDeviceForm(TextValue userValue)
+        {
             return new TextValue(userValue.Elements.Select(element => new TextValue(element.AsString())).ToArray());
         }
     }
@@ -301,7 +306,7 @@ namespace Obtanix.Sid.Descriptors
 
         public TextValue UserToDevice(TextValue userValue)
         {
-            return new TextValue(userValue.Elements.Select(element => new TextValue(element.AsString())).ToArray());
+            return ArrayDescriptor.ElementsInDeviceForm(userValue);
         }
 
         /// <summary>
