@@ -124,67 +124,94 @@ namespace Obtanix.Settings
 
         #region Settings
 
+        /// <summary>
+        /// Adds the setting at its initial value, or gives back the one the file holds.
+        /// </summary>
         public IParameter AddSetting(ParameterDescriptor descriptor)
         {
-            return AddSetting(descriptor, descriptor.InitialValue);
+            return GetIParameter(descriptor.Name) ?? AddSetting(descriptor, descriptor.InitialValue);
         }
 
         /// <summary>
-        /// Adds the setting, replacing one of the same name; a derived setting needs its base in
-        /// the file already, and takes its value from it.
+        /// Adds the setting, replacing one of the same name in its place; a derived setting needs
+        /// its base in the file already, and takes its value from it.
         /// </summary>
         public IParameter AddSetting(ParameterDescriptor descriptor, TextValue value)
         {
-            bool replacing = Remove(descriptor.Name);
+            int place = Remove(descriptor.Name);
             IParameter setting = ParameterBuilder.CreateSettingParameter(descriptor, this, value);
-            return Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting, replacing);
+            return Store(setting is IArrayParameter ? _arrayParameters : _parameters, setting, place);
         }
 
         public IParameter AddSetting(StructureParameterDescriptor descriptor)
         {
-            return AddSetting(descriptor, descriptor.InitialValue);
+            return GetIParameter(descriptor.Name) ?? AddSetting(descriptor, descriptor.InitialValue);
         }
 
         public IParameter AddSetting(StructureParameterDescriptor descriptor, TextValue value)
         {
-            bool replacing = Remove(descriptor.Name);
-            return Store(_structureParameters, new StructureParameter(new StructureParameterValueCache(descriptor, value), descriptor), replacing);
+            int place = Remove(descriptor.Name);
+            return Store(_structureParameters, new StructureParameter(new StructureParameterValueCache(descriptor, value), descriptor), place);
         }
 
         public IParameter AddSetting(LookupTableDescriptor descriptor)
         {
-            bool replacing = Remove(descriptor.Name);
-            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this), replacing);
+            return GetTableParameter(descriptor.Name) ?? Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this), Remove(descriptor.Name));
         }
 
         public IParameter AddSetting(LookupTableDescriptor descriptor, TextValue outputValue, IList<TextValue> indexValues)
         {
-            bool replacing = Remove(descriptor.Name);
-            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this, outputValue, indexValues), replacing);
+            int place = Remove(descriptor.Name);
+            return Store(_lookupTableParameters, ParameterBuilder.CreateLookupTableParameter(descriptor, this, outputValue, indexValues), place);
         }
 
         public ILogicManagerParameter AddSetting(LogicManagerDescriptor descriptor)
         {
-            bool replacing = Remove(descriptor.Name);
-            return (ILogicManagerParameter)Store(_logicManagerParameters, new LogicManagerParameter(new LogicManagerParameterValueCache(descriptor), descriptor), replacing);
+            return GetLogicManagerParameter(descriptor.Name)
+                ?? (ILogicManagerParameter)Store(_logicManagerParameters, new LogicManagerParameter(new LogicManagerParameterValueCache(descriptor), descriptor), Remove(descriptor.Name));
         }
 
         /// <summary>
-        /// Stores the setting. When it replaces one, the derived settings are built again, since
-        /// they were built over the setting replaced (a base, or a structure of fields).
+        /// Stores the setting at the place of the one it replaces, or last.
         /// </summary>
-        private IParameter Store(OrderedDictionary collection, IParameter setting, bool replacing)
+        private IParameter Store(OrderedDictionary collection, IParameter setting, int place)
         {
-            collection[setting.Name] = setting;
+            collection.Insert(place < 0 ? collection.Count : Math.Min(place, collection.Count), setting.Name, setting);
             _changed = true;
-            if (replacing)
+            if (place >= 0)
             {
-                foreach (IBasicParameter derived in _parameters.Values.OfType<IBasicParameter>().Where(parameter => parameter.IsDerived && parameter != setting).ToList())
-                {
-                    _parameters[derived.Name] = ParameterBuilder.CreateSettingParameter(derived.Descriptor, this, null);
-                }
+                Rebuild(setting.Name);
             }
             return setting;
+        }
+
+        /// <summary>
+        /// Builds again the settings derived from the one replaced, since they were built over it
+        /// (a base, or a structure of fields), and then those derived from them.
+        /// </summary>
+        private void Rebuild(ParameterName baseName)
+        {
+            foreach (IBasicParameter derived in _parameters.Values.OfType<IBasicParameter>().Where(parameter => parameter.IsDerived && BaseName(parameter.Descriptor).Equals(baseName)).ToList())
+            {
+                _parameters[derived.Name] = ParameterBuilder.CreateSettingParameter(derived.Descriptor, this, null);
+                Rebuild(derived.Name);
+            }
+        }
+
+        /// <summary>
+        /// The setting a derived setting is built over, found as ParameterBuilder finds it.
+        /// </summary>
+        private static ParameterName BaseName(ParameterDescriptor descriptor)
+        {
+            if (descriptor.ExpressionDescriptor != null)
+            {
+                return descriptor.ExpressionDescriptor.ParameterName;
+            }
+            if (descriptor.DataTypeDescriptor is IBitFieldDataTypeDescriptor)
+            {
+                return ((IBitFieldDataTypeDescriptor)descriptor.DataTypeDescriptor).BaseParameterName;
+            }
+            return ((StructureFieldParameterDescriptor)descriptor).BaseParameterName;
         }
 
         public void RemoveSetting(ParameterName name)
@@ -193,17 +220,18 @@ namespace Obtanix.Settings
         }
 
         /// <summary>
-        /// Removes the setting of that name; true when there was one.
+        /// Removes the setting of that name; its place in its collection, or -1 when there was none.
         /// </summary>
-        private bool Remove(ParameterName name)
+        private int Remove(ParameterName name)
         {
-            bool removed = false;
+            int place = -1;
             foreach (OrderedDictionary collection in Collections.Where(collection => collection.Contains(name)))
             {
+                place = collection.Keys.Cast<object>().ToList().IndexOf(name);
                 collection.Remove(name);
-                removed = _changed = true;
+                _changed = true;
             }
-            return removed;
+            return place;
         }
 
         public IParameter GetIParameter(ParameterName name)

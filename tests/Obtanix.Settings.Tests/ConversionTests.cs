@@ -67,6 +67,7 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
     {
         var procedure = new ConvertSettingsProcedure(file, Plugins, this, target,
             converted => { _converted = converted; _done.Set(); }, failure => { _failure = failure; _done.Set(); }, this);
+        _done.Reset();
         procedure.Start();
         procedure.ConvertSettings(this);
         Assert.True(_done.WaitOne(10000));
@@ -92,10 +93,11 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
     {
         SettingsFile source = Source("PUMP-0");
         source.Parameter(N("Speed")).WriteValue(new TextValue("150"), null, null);
+        source.Parameter(N("Flags")).WriteValue(new TextValue("1"), null, null);
         SettingsFile converted = Convert(source, TestSid.Create("PUMP/2"));
 
         Assert.Equal("PUMP/2", converted.SidSpecification);
-        Assert.Equal("300 300", converted.Parameter(N("Speed")).TextValue + " " + converted.Parameter(N("SpeedCopy")).TextValue);
+        Assert.Equal("300 300 5", converted.Parameter(N("Speed")).TextValue + " " + converted.Parameter(N("SpeedCopy")).TextValue + " " + converted.Parameter(N("Flags")).TextValue);
         Assert.Equal("{2,4,6}", converted.GetArrayParameter(N("Curve")).TextValue.ToString());
         Assert.Equal("{3000,m1}", converted.GetStructureParameter(N("Motor")).TextValue.ToString());
         LookupTableParameter table = converted.GetTableParameter(N("Table"));
@@ -104,6 +106,7 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
         Assert.Equal("pump converted", converted.Notes);
         Assert.Equal(source.GetParameterNames().Where(name => name != "Extra").OrderBy(name => name), converted.GetParameterNames().OrderBy(name => name));
         Assert.Equal(new[] { "doubled" }, _messages);
+        Assert.Equal("600", Convert(converted, TestSid.Create("PUMP/1")).Parameter(N("SpeedCopy")).TextValue.ToString());
     }
 
     [Fact]

@@ -64,7 +64,7 @@ public class OfflineEditingTests
         SidDocument sid = TestSid.Create("APP-1");
         SettingsFile file = TestSid.AddEverySetting(new SettingsFile(sid, "offline.set"), sid);
         file.ClearChanges();
-        foreach (string[] refused in new[] { new[] { "Speed", "fast" }, new[] { "Speed", "20000" }, new[] { "Label", "far too long a label" },
+        foreach (string[] refused in new[] { new[] { "Speed", "fast" }, new[] { "Speed", "20000" }, new[] { "Gain", "1e30" }, new[] { "Label", "far too long a label" },
             new[] { "Mode", "Sometimes" }, new[] { "Enabled", "maybe" }, new[] { "FlagBit2", "2" }, new[] { "Motor.Rpm", "x" } })
         {
             string before = Text(file.GetIParameter(new ParameterName(refused[0])));

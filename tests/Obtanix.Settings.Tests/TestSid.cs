@@ -20,7 +20,8 @@ public static class TestSid
         var integer = new IntegerDescriptor(0, 100000);
         sid.Add(new ParameterDescriptor("Speed", "P1", null, AccessType.ReadWrite, integer, 0, 0, new TextValue("100"),
             new RangeLimitDescriptor(0), new RangeLimitDescriptor(10000), null, null, 0));
-        sid.Add(new ParameterDescriptor("Gain", "P2", new FloatDescriptor(), new TextValue("1.5")));
+        sid.Add(new ParameterDescriptor("Gain", "P2", null, AccessType.ReadWrite, new FloatDescriptor(), 0, 0, new TextValue("1.5"),
+            new RangeLimitDescriptor(0), new RangeLimitDescriptor(100), null, null, 0));
         sid.Add(new ParameterDescriptor("Enabled", "P3", new BooleanDescriptor(), new TextValue("True")));
         sid.Add(new ParameterDescriptor("Label", "P4", new StringDescriptor(16), new TextValue("pump")));
         sid.Add(new ParameterDescriptor("Mode", "P5", new EnumeratedIntegerDescriptor("Off", "Auto", "Manual"), new TextValue("Auto")));

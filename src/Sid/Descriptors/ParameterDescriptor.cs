@@ -112,7 +112,7 @@ namespace Obtanix.Sid.Descriptors
 
         /// <summary>
         /// True when the data type parses the value and a number lies within Minimum and Maximum
-        /// where they are set.
+        /// where they are set; false for a number that cannot be compared with them.
         /// </summary>
         public bool CanParse(TextValue value)
         {
@@ -124,7 +124,11 @@ namespace Obtanix.Sid.Descriptors
             {
                 return true;
             }
-            decimal number = decimal.Parse(value.AsString(), NumberStyles.Float, CultureInfo.InvariantCulture);
+            decimal number;
+            if (!decimal.TryParse(value.AsString(), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                return false;
+            }
             return (_minimum == null || number >= _minimum.Value) && (_maximum == null || number <= _maximum.Value);
         }
     }

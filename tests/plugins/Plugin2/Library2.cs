@@ -28,6 +28,7 @@ public class Library2 : ISettingsConversionLibrary2
             return;
         }
         settings.AddTargetBasicSetting("Speed", settings.SourceBasicSetting("Speed").Value.ToInt64(null) * 2);
+        settings.AddTargetBasicSetting("FlagBit2", true);
         settings.AddTargetArraySetting("Curve", Doubled(settings.SourceArraySetting("Curve")));
         settings.TargetStructureSetting("Motor").Field("Rpm").Value = settings.SourceStructureSetting("Motor").Field("Rpm").Value.ToInt64(null) * 2;
         ILookupTableSetting1 table = settings.SourceLookupTableSetting("Table");
