@@ -176,7 +176,14 @@ namespace Obtanix.Settings
         /// </summary>
         private IParameter Store(OrderedDictionary collection, IParameter setting, int place)
         {
-            collection.Insert(place < 0 ? collection.Count : Math.Min(place, collection.Count), setting.Name, setting);
+            if (place < 0 || place > collection.Count)
+            {
+                collection[setting.Name] = setting;
+            }
+            else
+            {
+                collection.Insert(place, setting.Name, setting);
+            }
             _changed = true;
             if (place >= 0)
             {
@@ -423,12 +430,23 @@ namespace Obtanix.Settings
                 file._header = (SettingsHeader)formatter.Deserialize(stream);
                 foreach (IParameter setting in (IEnumerable)formatter.Deserialize(stream))
                 {
-                    OrderedDictionary collection =
-                        setting is StructureParameter ? file._structureParameters
-                        : setting is LookupTableParameter ? file._lookupTableParameters
-                        : setting is ILogicManagerParameter ? file._logicManagerParameters
-                        : setting is IArrayParameter ? file._arrayParameters
-                        : file._parameters;
+                    OrderedDictionary collection = file._parameters;
+                    if (setting is StructureParameter)
+                    {
+                        collection = file._structureParameters;
+                    }
+                    else if (setting is LookupTableParameter)
+                    {
+                        collection = file._lookupTableParameters;
+                    }
+                    else if (setting is ILogicManagerParameter)
+                    {
+                        collection = file._logicManagerParameters;
+                    }
+                    else if (setting is IArrayParameter)
+                    {
+                        collection = file._arrayParameters;
+                    }
                     collection[setting.Name] = setting;
                 }
                 file.ClearChanges();

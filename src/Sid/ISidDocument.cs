@@ -5,14 +5,6 @@ using Obtanix.Sid.Descriptors;
 namespace Obtanix.Sid
 {
     /// <summary>
-    /// A descriptor of one setting of any kind.
-    /// </summary>
-    public interface IParameterDescriptor
-    {
-        ParameterName Name { get; }
-    }
-
-    /// <summary>
     /// A device application's specification: its descriptors, keyed by ParameterName, and its rules
     /// for settings files.
     /// </summary>

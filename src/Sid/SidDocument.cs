@@ -47,9 +47,13 @@ namespace Obtanix.Sid
             var parameter = descriptor as ParameterDescriptor;
             var table = descriptor as LookupTableDescriptor;
             var structure = descriptor as StructureParameterDescriptor;
-            if (parameter != null)
+            if (parameter != null && parameter.DataTypeDescriptor is IArrayDescriptor)
             {
-                (parameter.DataTypeDescriptor is IArrayDescriptor ? _arrayDescriptors : _parameterDescriptors)[parameter.Name] = parameter;
+                _arrayDescriptors[parameter.Name] = parameter;
+            }
+            else if (parameter != null)
+            {
+                _parameterDescriptors[parameter.Name] = parameter;
             }
             else if (table != null)
             {

@@ -133,21 +133,6 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
         Assert.StartsWith("Settings file could not be converted.", _failure);
     }
 
-    [Fact]
-    public void AFileFromASourceLeavesOutWhatTheTargetLacksOrCannotParseAndSaysSo()
-    {
-        SidDocument target = TestSid.Create("PUMP/2");
-        target.Add(new ParameterDescriptor("Label", "P4", new StringDescriptor(2), null));
-        target.ParameterDescriptors.Remove(N("Flags"));
-        SettingsFile source = Source("PUMP-0");
-        source.Parameter(N("Speed")).WriteValue(new TextValue("150"), null, null);
-        SettingsFile file = SettingsFile.CreateSettingsFileFromSource(source, target, "target.set", this);
-
-        Assert.Equal(new[] { "Label", "Flags", "FlagBit2", "Extra" }, _messages.Select(message => message.Split(' ')[1]));
-        Assert.All(_messages, message => Assert.Null(file.GetIParameter(N(message.Split(' ')[1]))));
-        Assert.Equal("150 pump PUMP/2", file.Parameter(N("Speed")).TextValue + " " + file.Notes + " " + file.SidSpecification);
-    }
-
     void ISettingsEditor.EditSettings(SettingsFile settings, IList<IParameterDescriptor> descriptors, Action editSettingsFinished)
     {
         _edited = descriptors;

@@ -12,6 +12,7 @@ using Xunit;
 public class DeviceSettingsTests
 {
     private const string PartlyRead = "The file settings were partially read and need to be resaved.  See the diagnostics log for more information.";
+    private const string SaveFailed = "An error occurred while saving the settings.  See the diagnostics log for more information.";
     private const string NoSettings = "There are no settings that can be saved.  The set of parameters to be saved either has no writeable parameters or your current security level is not authorized.";
 
     private static ParameterName N(string name)
@@ -116,20 +117,32 @@ public class DeviceSettingsTests
     }
 
     [Fact]
-    public void ARefusedReadACancelAndGroupsSelectingNothingEndInTheFailureCallback()
+    public void ARefusedReadACancelAFailedSaveAndGroupsSelectingNothingEndInTheFailureCallback()
     {
         SidDocument sid = TestSid.Create("APP-1");
         var events = new List<string>();
-        var device = new DeviceStandIn(sid);
-        device.RefuseReads("Gain");
-        device.RefuseReads("TableX");
-        Procedure(device, new SettingsFile(sid, TempPath()), events, true).Start();
-        device.Answer();
-        Assert.Equal(new[] { PartlyRead }, events);
+        DeviceStandIn device;
+        foreach (string refused in new[] { "Gain", "TableX" })
+        {
+            events.Clear();
+            device = new DeviceStandIn(sid);
+            device.RefuseReads(refused);
+            Procedure(device, new SettingsFile(sid, TempPath()), events, true).Start();
+            device.Answer();
+            Assert.Equal(new[] { PartlyRead }, events);
+        }
 
         events.Clear();
         device = new DeviceStandIn(sid);
-        SaveSettingsProcedure procedure = Procedure(device, new SettingsFile(sid, TempPath()), events, true);
+        SaveSettingsProcedure procedure = Procedure(device, new SettingsFile(sid, Path.Combine(TempPath(), "x.set")), events, true);
+        procedure.Start();
+        device.Answer();
+        procedure.ContinueSaveWithNotes("", null);
+        Assert.Equal(new[] { "notes", SaveFailed }, events);
+
+        events.Clear();
+        device = new DeviceStandIn(sid);
+        procedure = Procedure(device, new SettingsFile(sid, TempPath()), events, true);
         procedure.Start();
         procedure.Cancel("Cancelled by the user");
         device.Answer();

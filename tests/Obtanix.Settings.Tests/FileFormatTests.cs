@@ -101,15 +101,6 @@ public class FileFormatTests
     }
 
     [Fact]
-    public void APathThatCannotBeWrittenEndsInSaveFailed()
-    {
-        var file = new SettingsFile(TestSid.Create("APP-1"), Path.Combine(TempPath(), "missing", "x.settings"));
-        string failure = null;
-        file.Save(() => Assert.Fail("saved"), message => failure = message, null);
-        Assert.NotNull(failure);
-    }
-
-    [Fact]
     public void OlderHeaderVersionsOpenWithTheDefaults()
     {
         SettingsFile version8 = OpenStream(8, new Written(typeof(SettingsHeader), null, "_sidIdentifier", "PUMP",

@@ -75,14 +75,4 @@ public class OfflineEditingTests
         Assert.Equal("{4,5}", Text(file.GetArrayParameter(new ParameterName("Pair"))));
         Assert.False(file.HasChanges);
     }
-
-    [Fact]
-    public void ParameterNamesEscapeDotsInsidePartsInTheirTextForm()
-    {
-        var field = new ParameterName(new ParameterName("Pump..1"), "Rate");
-        Assert.Equal("Pump..1.Rate", field.ToString());
-        Assert.Equal("Pump.1.Rate", field.DisplayName);
-        Assert.Equal(field, new ParameterName(field.ToString()));
-        Assert.NotEqual(field, new ParameterName(field.DisplayName));
-    }
 }

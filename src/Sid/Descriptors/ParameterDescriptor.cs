@@ -4,38 +4,6 @@ using System.Globalization;
 namespace Obtanix.Sid.Descriptors
 {
     /// <summary>
-    /// A limit of a numeric parameter's range.
-    /// </summary>
-    [Serializable]
-    public class RangeLimitDescriptor
-    {
-        private readonly decimal _value;
-
-        public RangeLimitDescriptor(decimal value)
-        {
-            _value = value;
-        }
-
-        public decimal Value { get { return _value; } }
-    }
-
-    /// <summary>
-    /// The expression of a computed parameter: here, the parameter whose value it takes.
-    /// </summary>
-    [Serializable]
-    public class ExpressionDescriptor
-    {
-        private readonly ParameterName _parameterName;
-
-        public ExpressionDescriptor(ParameterName parameterName)
-        {
-            _parameterName = parameterName;
-        }
-
-        public ParameterName ParameterName { get { return _parameterName; } }
-    }
-
-    /// <summary>
     /// Describes a basic or array parameter.
     /// </summary>
     [Serializable]
@@ -131,27 +99,5 @@ namespace Obtanix.Sid.Descriptors
             }
             return (_minimum == null || number >= _minimum.Value) && (_maximum == null || number <= _maximum.Value);
         }
-    }
-
-    /// <summary>
-    /// One field of a structure parameter, named (structure name, field name).
-    /// </summary>
-    [Serializable]
-    public class StructureFieldParameterDescriptor : ParameterDescriptor
-    {
-        private readonly ParameterName _baseParameterName;
-        private readonly int _fieldIndex;
-
-        public StructureFieldParameterDescriptor(ParameterName structureName, string fieldName, int fieldIndex,
-            string communicationProperties, IDataTypeDescriptor dataType)
-            : base(new ParameterName(structureName, fieldName), communicationProperties, AccessType.ReadWrite, dataType, null, null)
-        {
-            _baseParameterName = structureName;
-            _fieldIndex = fieldIndex;
-        }
-
-        public ParameterName BaseParameterName { get { return _baseParameterName; } }
-
-        public int FieldIndex { get { return _fieldIndex; } }
     }
 }

@@ -1,0 +1,9 @@
+namespace Obtanix.DataAccess
+{
+    public enum WriteSettingResult
+    {
+        Success,
+        WriteFailed,
+        Skipped
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Obtanix.Sid.Descriptors
+{
+    public interface INumericDescriptor : IBasicDataTypeDescriptor
+    {
+        string Format(TextValue value, string format, IFormatProvider provider);
+    }
+}
