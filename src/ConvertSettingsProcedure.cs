@@ -125,8 +125,7 @@ namespace Obtanix.Settings
 
       public void Cancel(string reason)
       {
-         _currentState = State.ConversionCancelledOrFailed;
-         _conversionFailed(reason);
+         SignalFailed(reason);
       }
 
       public void ConvertSettings(IUserMessages userMessages)

@@ -65,8 +65,9 @@ namespace Obtanix.Settings
                 // A null field is written as an empty field.
                 String s = content[i] != null ? content[i].ToString() : String.Empty;
                 // The current Separator is read for each field, so a change made between rows
-                // applies to the next row. For example, a"b becomes "a""b" and x,y becomes "x,y".
-                if (s.IndexOfAny(new char[] { Separator, '"' }) >= 0)
+                // applies to the next row. For example, a"b becomes "a""b" and x,y becomes "x,y";
+                // a field with a line break is quoted too.
+                if (s.IndexOfAny(new char[] { Separator, '"', '\r', '\n' }) >= 0)
                     s = "\"" + s.Replace("\"", "\"\"") + "\"";
                 Write(s);
                 // A separator goes only between fields, so an empty array writes a bare line

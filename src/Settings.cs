@@ -164,10 +164,10 @@ namespace Obtanix.Settings
         /// </summary>
         public object Clone()
         {
-            // Copies only the specification, identifier, description and notes. Compatibility,
-            // partial and load-message settings fall back to their defaults in the copy. The
-            // identifier is shared by reference, not duplicated.
-            return new SettingsHeader(SidSpecification, SidIdentifier, ApplicationDescription) { Notes = Notes };
+            // The identifier is shared by reference, not duplicated.
+            return new SettingsHeader(SidSpecification, SidIdentifier, ApplicationDescription) { Notes = Notes,
+                StrictSpecificationCompatibility = StrictSpecificationCompatibility, PartialSettingsCreationAllowed = PartialSettingsCreationAllowed,
+                IsPartial = IsPartial, LoadMessage = LoadMessage, ShowLoadMessageAsWarning = ShowLoadMessageAsWarning };
         }
 
         public void RenderHeader(string fileName, IExportFormatter formatter, string additionalText)

@@ -225,12 +225,12 @@ namespace Obtanix.Settings
         {
             // Both signals are posted with BeginInvoke so the conversion thread does not wait for
             // the listener to run.
-            if (_conversionFinished != null) _synchronizer.BeginInvoke(new Action(() => _conversionFinished(TargetSettings)), null);
+            if (_conversionFinished != null) _synchronizer.BeginInvoke(new Action(() => { Action<SettingsFile> finished = _conversionFinished; if (finished != null) finished(TargetSettings); }), null);
         } // end SignalConversionFinished()
 
         protected void SignalConversionFailed(Exception e)
         {
-            if (_conversionFailed != null) _synchronizer.BeginInvoke(new Action(() => _conversionFailed(e.ToString())), null);
+            if (_conversionFailed != null) _synchronizer.BeginInvoke(new Action(() => { Action<string> failed = _conversionFailed; if (failed != null) failed(e.ToString()); }), null);
         } // end SignalConversionFailed()
 
         #endregion

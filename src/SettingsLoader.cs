@@ -244,6 +244,7 @@ namespace Obtanix.Settings
 
         private bool Step5_BeginLookupTables()
         {
+            _pendingLookupTableWrites.Clear();
             _currentStepAction = Step_NotifySkippedSettings;
             var sourceLookupTables = GetSourceSettingsAndNotifySkipped(_targetLookupTableParameters,
                 (parameter => _settingsFile.GetTableParameter(parameter.Name)), IsValidParameter);

@@ -22,9 +22,9 @@ public class TargetArrayElementSetting1 : IBasicSetting1
 	public IConvertible Value
 	{
 		get { return DataTypeDescriptor.ConvertToPrimitive(_setting.TextValue[_index]); }
-		// Writes exactly one value starting at _index. The value is converted through the array's
-		// own data type descriptor from its ToString text.
-		set { _setting.WriteValues(_index, new TextValue[] { _setting.Descriptor.DataTypeDescriptor.CreateValue(value.ToString()) }, null, null); }
+		// Writes exactly one value starting at _index. The value is converted through the element's
+		// data type descriptor from its ToString text.
+		set { _setting.WriteValues(_index, new TextValue[] { DataTypeDescriptor.CreateValue(value.ToString()) }, null, null); }
 	}
 
 	IBasicDataTypeDescriptor DataTypeDescriptor

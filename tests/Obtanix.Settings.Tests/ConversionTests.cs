@@ -75,7 +75,7 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
     }
 
     [Fact]
-    public void StartConvertsACompatibleFileAtOnceAndOtherwiseNeedsAPluginThatAcceptsTheFile()
+    public void StartConvertsACompatibleFileAtOnceOtherwiseNeedsAPluginThatAcceptsTheFileAndFailsOnce()
     {
         SidDocument target = TestSid.Create("PUMP/2");
         Assert.Equal("unchanged", Start(Source("PUMP/2"), target));
@@ -86,6 +86,12 @@ public class ConversionTests : ISynchronizeInvoke, ISettingsEditor, IUserMessage
         SettingsFile partial = Source("PUMP-0");
         partial.Header.IsPartial = true;
         Assert.StartsWith("This settings file cannot be converted because it is a partial", Start(partial, target));
+        int failures = 0;
+        var procedure = new ConvertSettingsProcedure(Source("OLD"), Plugins, this, target, null, failure => failures++, this);
+        procedure.Start();
+        procedure.Cancel("stop");
+        procedure.Cancel("stop");
+        Assert.Equal(1, failures);
     }
 
     [Fact]

@@ -41,15 +41,15 @@ public class ExportTests
     }
 
     [Fact]
-    public void DelimitedTextWriterQuotesSeparatorsAndQuotesWritesNullEmptyAndSwitchesSeparatorByRow()
+    public void DelimitedTextWriterQuotesSeparatorsQuotesAndLineBreaksWritesNullEmptyAndSwitchesSeparatorByRow()
     {
         var stream = new MemoryStream();
         var writer = new DelimitedTextWriter(stream) { NewLine = "\n" };
         writer.WriteFields(new object[] { "x,y", "a\"b", null, 3 });
         writer.Separator = ';';
-        writer.WriteFields(new object[] { "x,y", "p;q", "end" });
+        writer.WriteFields(new object[] { "x,y", "p;q", "l1\nl2" });
         writer.Flush();
 
-        Assert.Equal("\"x,y\",\"a\"\"b\",,3\nx,y;\"p;q\";end\n", Encoding.UTF8.GetString(stream.ToArray()));
+        Assert.Equal("\"x,y\",\"a\"\"b\",,3\nx,y;\"p;q\";\"l1\nl2\"\n", Encoding.UTF8.GetString(stream.ToArray()));
     }
 }

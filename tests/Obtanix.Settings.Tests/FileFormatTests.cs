@@ -101,7 +101,7 @@ public class FileFormatTests
     }
 
     [Fact]
-    public void OlderHeaderVersionsOpenWithTheDefaults()
+    public void OlderHeaderVersionsOpenWithTheDefaultsAndACopyOfAHeaderKeepsThem()
     {
         SettingsFile version8 = OpenStream(8, new Written(typeof(SettingsHeader), null, "_sidIdentifier", "PUMP",
             "_sidSpecification", "APP-0", "_notes", "old", "_applicationDescription", "Pump"), new object[0]);
@@ -116,6 +116,14 @@ public class FileFormatTests
         Assert.False(version17.IsPartial);
         Assert.Equal(string.Empty, version17.Header.LoadMessage);
         Assert.True(version17.Header.ShowLoadMessageAsWarning);
+
+        SettingsHeader header = version17.Header;
+        header.IsPartial = header.PartialSettingsCreationAllowed = true;
+        header.LoadMessage = "checked";
+        header.ShowLoadMessageAsWarning = false;
+        var copy = (SettingsHeader)header.Clone();
+        Assert.Equal(new object[] { true, true, true, "checked", false },
+            new object[] { copy.StrictSpecificationCompatibility, copy.IsPartial, copy.PartialSettingsCreationAllowed, copy.LoadMessage, copy.ShowLoadMessageAsWarning });
     }
 
     [Fact]
