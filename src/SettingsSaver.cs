@@ -107,22 +107,21 @@ namespace Obtanix.Settings
 			_currentStepAction = Step2_EndSaveBasicParametersAndStructures;
 
 			IParameter[] parametersToInclude = GetIncludeParameters(_parameters);
-			IParameter[] structuresToIncude = GetIncludeParameters(_structureParameters);
+			IParameter[] structuresToInclude = GetIncludeParameters(_structureParameters);
 
-			if (parametersToInclude.Length == 0 && structuresToIncude.Length == 0)
+			if (parametersToInclude.Length == 0 && structuresToInclude.Length == 0)
 			{
 				return Step2_EndSaveBasicParametersAndStructures();
 			}
 
 			//build up parameter listeners.
-			_pendingUpdatesCount = parametersToInclude.Length + structuresToIncude.Length;
+			_pendingUpdatesCount = parametersToInclude.Length + structuresToInclude.Length;
 
 			// Only non-derived values are requested from the device; structure fields and derived
 			// values are listened for here and are expected to update as a consequence of those
 			// reads.
-			foreach (IParameter parameter_p in parametersToInclude)
+			foreach (IBasicParameter param in parametersToInclude)
 			{
-				IBasicParameter param = (IBasicParameter)parameter_p;
 				if (!param.IsDerived)
 				{
 					_parameterListeners.Add(new ParameterUpdateListener(param, ParameterValueUpdated));
@@ -130,28 +129,24 @@ namespace Obtanix.Settings
 				}
 			}
 
-			foreach (IParameter parameter_p in parametersToInclude)
+			foreach (IBasicParameter param in parametersToInclude)
 			{
-				IBasicParameter param = (IBasicParameter)parameter_p;
 				if (param is StructureFieldParameter)
 				{
 					_parameterListeners.Add(new ParameterUpdateListener(param, ParameterValueUpdated));
 				}
 			}
 
-			foreach (IParameter parameter_p in parametersToInclude)
+			foreach (IBasicParameter param in parametersToInclude)
 			{
-				IBasicParameter param = (IBasicParameter)parameter_p;
 				if (param.IsDerived && !(param is StructureFieldParameter))
 				{
 					_parameterListeners.Add(new ParameterUpdateListener(param, ParameterValueUpdated));
 				}
 			}
 
-			foreach (IParameter structure_p in structuresToIncude)
+			foreach (StructureParameter structParam in structuresToInclude)
 			{
-				StructureParameter structParam = (StructureParameter)structure_p;
-
 				try
 				{
 					ParameterSaver saver = new ParameterSaver(structParam, ParameterSaveFinished);
@@ -405,11 +400,10 @@ namespace Obtanix.Settings
 
 		private void SaveParameter(IParameter parameter)
 		{
-			ParameterDescriptor pd = null;
 			var basicParam = parameter as IBasicParameter;
 			// Anything that is not a basic parameter is assumed to be an array parameter; any
 			// other type throws on the cast.
-			pd = basicParam != null ? basicParam.Descriptor : ((IArrayParameter) parameter).Descriptor;
+			ParameterDescriptor pd = basicParam != null ? basicParam.Descriptor : ((IArrayParameter) parameter).Descriptor;
 			try
 			{
 				// An update event without a value counts as a failed read and is reported as such.
@@ -417,9 +411,7 @@ namespace Obtanix.Settings
 				{
 					throw new InvalidOperationException("Read Failed");
 				}
-				TextValue value;
-				var boardParamter = parameter as IBasicParameter;
-				value = boardParamter != null ? boardParamter.TextValue : ((IArrayParameter) parameter).TextValue;
+				TextValue value = basicParam != null ? basicParam.TextValue : ((IArrayParameter) parameter).TextValue;
 				_settingsFile.AddSetting(pd, value);
 			}
 			catch (Exception ex)
