@@ -22,8 +22,6 @@ namespace Obtanix.Settings
         private string[] _values;
         private ParameterDescriptor _descriptor;
         private bool _hasChanges;
-        private Action _ValueUpdated;
-        private Action _Changed;
 
         public ArrayParameterValueCache(ParameterDescriptor descriptor) :
             this(descriptor, descriptor.InitialValue)
@@ -96,11 +94,7 @@ namespace Obtanix.Settings
             }
         }
 
-        public event Action ValueUpdated
-        {
-            add { _ValueUpdated = (Action)Delegate.Combine(_ValueUpdated, value); }
-            remove { _ValueUpdated = (Action)Delegate.Remove(_ValueUpdated, value); }
-        }
+        public event Action ValueUpdated;
 
         /// <summary>
         /// An index at or past Size throws IndexOutOfRangeException from the array access.
@@ -188,9 +182,9 @@ namespace Obtanix.Settings
 
         private void SignalValueUpdated()
         {
-            if (_ValueUpdated != null)
+            if (ValueUpdated != null)
             {
-                _ValueUpdated();
+                ValueUpdated();
             }
         }
 
@@ -229,9 +223,9 @@ namespace Obtanix.Settings
             private set
             {
                 _hasChanges = value;
-                if (_Changed != null)
+                if (Changed != null)
                 {
-                    _Changed();
+                    Changed();
                 }
             }
         }
@@ -241,10 +235,6 @@ namespace Obtanix.Settings
             this.HasChanges = false;
         }
 
-        public event Action Changed
-        {
-            add { _Changed = (Action)Delegate.Combine(_Changed, value); }
-            remove { _Changed = (Action)Delegate.Remove(_Changed, value); }
-        }
+        public event Action Changed;
     }
 }

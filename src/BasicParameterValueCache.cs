@@ -25,8 +25,6 @@ namespace Obtanix.Settings
         /// </summary>
         private string _value;
         private bool _hasChanges;
-        private Action _ValueUpdated;
-        private Action _Changed;
 
         /// <summary>
         /// Initializes a new instance of the BasicParameterValueCache class.
@@ -111,11 +109,7 @@ namespace Obtanix.Settings
         /// <summary>
         /// Event signaling a value update.
         /// </summary>
-        public event Action ValueUpdated
-        {
-            add { _ValueUpdated = (Action)Delegate.Combine(_ValueUpdated, value); }
-            remove { _ValueUpdated = (Action)Delegate.Remove(_ValueUpdated, value); }
-        }
+        public event Action ValueUpdated;
 
         /// <summary>
         /// User value of parameter.
@@ -299,9 +293,9 @@ namespace Obtanix.Settings
 
         private void IndicateValueUpdated()
         {
-            if (_ValueUpdated != null)
+            if (ValueUpdated != null)
             {
-                _ValueUpdated();
+                ValueUpdated();
             }
         }
 
@@ -329,9 +323,9 @@ namespace Obtanix.Settings
             private set
             {
                 _hasChanges = value;
-                if (_Changed != null)
+                if (Changed != null)
                 {
-                    _Changed();
+                    Changed();
                 }
             }
         }
@@ -345,10 +339,6 @@ namespace Obtanix.Settings
             this.HasChanges = false;
         }
 
-        public event Action Changed
-        {
-            add { _Changed = (Action)Delegate.Combine(_Changed, value); }
-            remove { _Changed = (Action)Delegate.Remove(_Changed, value); }
-        }
+        public event Action Changed;
     }
 }
