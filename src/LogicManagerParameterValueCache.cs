@@ -1,7 +1,6 @@
 using System;
 using Obtanix.DataAccess;
 using Obtanix.Sid;
-using Obtanix.Settings;
 using System.Runtime.Serialization;
 
 namespace Obtanix.Settings
@@ -35,8 +34,8 @@ namespace Obtanix.Settings
         /// </summary>
         protected LogicManagerParameterValueCache(SerializationInfo info, StreamingContext context)
         {
-            _descriptor = ((LogicManagerDescriptor)(info.GetValue("_descriptor", typeof(LogicManagerDescriptor))));
-            _value = ((LogicManagerValue)(info.GetValue("_value", typeof(LogicManagerValue))));
+            _descriptor = (LogicManagerDescriptor)info.GetValue("_descriptor", typeof(LogicManagerDescriptor));
+            _value = (LogicManagerValue)info.GetValue("_value", typeof(LogicManagerValue));
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)

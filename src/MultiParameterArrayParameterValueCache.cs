@@ -53,8 +53,8 @@ namespace Obtanix.Settings
         /// </summary>
         protected MultiParameterArrayParameterValueCache(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
-            _parameters = ((IBasicParameter[])(info.GetValue("_parameters", typeof(IBasicParameter[]))));
-            _descriptor = ((ParameterDescriptor)(info.GetValue("_descriptor", typeof(ParameterDescriptor))));
+            _parameters = (IBasicParameter[])info.GetValue("_parameters", typeof(IBasicParameter[]));
+            _descriptor = (ParameterDescriptor)info.GetValue("_descriptor", typeof(ParameterDescriptor));
         }
 
         public virtual void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
@@ -75,8 +75,7 @@ namespace Obtanix.Settings
             RangeLimitDescriptor maxRange = _descriptor.Maximum;
             RangeLimitDescriptor minRange = _descriptor.Minimum;
             // Every element parameter gets the Hidden() form of the array's access.
-            AccessType accessType =
-                (_descriptor.Access.Hidden());
+            AccessType accessType = _descriptor.Access.Hidden();
             foreach (MultiParamArrayElementDescriptor elemDesc in DataTypeDescriptor.ElementDescriptors)
             {
                 if (!_descriptor.IsReadOnly)
