@@ -18,7 +18,7 @@ namespace Obtanix.Settings
 	{
 		private ISettingsConversionLibrary2 _conversionLibrary;
 
-		public SettingsConversion2(Obtanix.Sid.ISidDocument targetSidDocument,
+		public SettingsConversion2(ISidDocument targetSidDocument,
 			SettingsFile originalSettings,
 			ISettingsEditor settingsEditor,
 			string settingsConversionDirectory,
@@ -62,11 +62,11 @@ namespace Obtanix.Settings
 		/// </summary>
 		public IBasicSetting1 SourceBasicSetting(string name)
 		{
-			return new SourceBasicSetting1(GetOriginalSetting(name) as Obtanix.DataAccess.IBasicParameter);
+			return new SourceBasicSetting1(GetOriginalSetting(name) as IBasicParameter);
 		}
 		public IBasicSetting1 TargetBasicSetting(string name)
 		{
-			return new TargetBasicSetting1(GetTargetSetting(GetTargetDescriptor(name), false) as Obtanix.DataAccess.IBasicParameter);
+			return new TargetBasicSetting1(GetTargetSetting(GetTargetDescriptor(name), false) as IBasicParameter);
 		}
 
 		/// <summary>
@@ -79,28 +79,28 @@ namespace Obtanix.Settings
 			if (!(pd is ParameterDescriptor)) {
 				throw new Exception(String.Format("ISettingsAccess.AddTargetBasicSetting: {0} is not a basic setting", pd.Name));
 			}
-			ParameterDescriptor pd1 = (ParameterDescriptor)pd;
-			if (pd1.IsDerived) {
-				if (pd1.DataTypeDescriptor is IBitFieldDataTypeDescriptor) {
-					string  baseParameterName = ((IBitFieldDataTypeDescriptor)pd1.DataTypeDescriptor).BaseParameterName.ToString();
+			ParameterDescriptor parameterDescriptor = (ParameterDescriptor)pd;
+			if (parameterDescriptor.IsDerived) {
+				if (parameterDescriptor.DataTypeDescriptor is IBitFieldDataTypeDescriptor) {
+					string  baseParameterName = ((IBitFieldDataTypeDescriptor)parameterDescriptor.DataTypeDescriptor).BaseParameterName.ToString();
 					TargetSettings.AddSetting((ParameterDescriptor)GetTargetDescriptor(baseParameterName));
 				}
-				else if (pd1.ExpressionDescriptor != null) {
-					TargetSettings.AddSetting((ParameterDescriptor)GetTargetDescriptor(pd1.ExpressionDescriptor.ParameterName.ToString()));
+				else if (parameterDescriptor.ExpressionDescriptor != null) {
+					TargetSettings.AddSetting((ParameterDescriptor)GetTargetDescriptor(parameterDescriptor.ExpressionDescriptor.ParameterName.ToString()));
 				}
 			}
-			IBasicParameter parameter = (IBasicParameter)TargetSettings.AddSetting(pd1);
+			IBasicParameter parameter = (IBasicParameter)TargetSettings.AddSetting(parameterDescriptor);
 			TargetBasicSetting1 setting = new TargetBasicSetting1(parameter);
 			setting.Value = value;
 		}
 
 		public IArraySetting1 SourceArraySetting(string name)
 		{
-			return new SourceArraySetting(GetOriginalSetting(name) as Obtanix.DataAccess.IArrayParameter);
+			return new SourceArraySetting(GetOriginalSetting(name) as IArrayParameter);
 		}
 		public IArraySetting1 TargetArraySetting(string name)
 		{
-			return new TargetArraySetting1(GetTargetSetting(GetTargetDescriptor(name), false) as Obtanix.DataAccess.IArrayParameter);
+			return new TargetArraySetting1(GetTargetSetting(GetTargetDescriptor(name), false) as IArrayParameter);
 		}
 		/// <summary>
 		/// The array parameter is added before the length check, so a wrong-length call throws but
@@ -111,12 +111,12 @@ namespace Obtanix.Settings
 			if (!(pd is ParameterDescriptor) || !(((ParameterDescriptor)pd).DataTypeDescriptor is IArrayDescriptor)) {
 				throw new Exception(String.Format("ISettingsAccess.AddTargetArraySetting: {0} is not an array", pd.Name));
 			}
-			ParameterDescriptor pda = (ParameterDescriptor)pd;
-			IArrayParameter parameter = (IArrayParameter)TargetSettings.AddSetting(pda);
+			ParameterDescriptor arrayParameterDescriptor = (ParameterDescriptor)pd;
+			IArrayParameter parameter = (IArrayParameter)TargetSettings.AddSetting(arrayParameterDescriptor);
 			// The count must match the declared size exactly. For example, a Size of 8 needs
 			// exactly 8 values.
 			if (values.Count() != parameter.Size) {
-				throw new Exception(String.Format("ISettingsAccess.AddTargetArraySetting: The values length for {0} is incorrect", pda.Name));
+				throw new Exception(String.Format("ISettingsAccess.AddTargetArraySetting: The values length for {0} is incorrect", arrayParameterDescriptor.Name));
 			}
 			TargetArraySetting1 setting = new TargetArraySetting1(parameter);
 			setting.SetValue(values);
@@ -179,8 +179,8 @@ namespace Obtanix.Settings
 				}
 			}
 			else if (pd is LogicManagerDescriptor) {
-				LogicManagerDescriptor spd = (LogicManagerDescriptor)pd;
-				LogicManagerParameter parameter = (LogicManagerParameter)TargetSettings.AddSetting(spd);
+				LogicManagerDescriptor logicManagerDescriptor = (LogicManagerDescriptor)pd;
+				LogicManagerParameter parameter = (LogicManagerParameter)TargetSettings.AddSetting(logicManagerDescriptor);
 				// A logic manager always takes exactly 10 field values. Unlike the structure
 				// branch, its parameter is added before this check.
 				if (fieldValues.Count != 10) {
@@ -194,10 +194,10 @@ namespace Obtanix.Settings
 		}
 
 		public ILookupTableSetting1 SourceLookupTableSetting(string name) {
-			return new SourceLookupTableSetting1(GetOriginalSetting(name) as Obtanix.DataAccess.LookupTableParameter);
+			return new SourceLookupTableSetting1(GetOriginalSetting(name) as LookupTableParameter);
 		}
 		public ILookupTableSetting1 TargetLookupTableSetting(string name) {
-			return new TargetLookupTableSetting1(GetTargetSetting(GetTargetDescriptor(name), false) as Obtanix.DataAccess.LookupTableParameter);
+			return new TargetLookupTableSetting1(GetTargetSetting(GetTargetDescriptor(name), false) as LookupTableParameter);
 		}
 
 		/// <summary>
@@ -210,24 +210,24 @@ namespace Obtanix.Settings
 			if (!(pd is LookupTableDescriptor)) {
 				throw new Exception(String.Format("ISettingsAccess.AddTargetLookupTableSetting: {0} is not a lookup table", pd.Name));
 			}
-			LookupTableDescriptor pda = (LookupTableDescriptor)pd;
-			LookupTableParameter parameter = (LookupTableParameter)TargetSettings.AddSetting(pda);
+			LookupTableDescriptor lookupTableDescriptor = (LookupTableDescriptor)pd;
+			LookupTableParameter parameter = (LookupTableParameter)TargetSettings.AddSetting(lookupTableDescriptor);
 			TargetLookupTableSetting1 setting = new TargetLookupTableSetting1(parameter);
 			if (outputArrayValues.Count() != parameter.OutputArray.Size) {
 				throw new Exception(String.Format("ISettingsAccess.AddTargetLookupTableSetting: The output array value length for {0} is incorrect",  parameter.OutputArray.Name));
 			}
 			((TargetArraySetting1)setting.OutputArray()).SetValue(outputArrayValues);
-			if (indexArrayValues.Count != pda.IndexCount) {
+			if (indexArrayValues.Count != lookupTableDescriptor.IndexCount) {
 				throw new Exception(String.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", pd.Name));
 			}
 			int i = 0;
 			foreach (KeyValuePair<string, IEnumerable<IConvertible>> pair in indexArrayValues) {
-				IArrayParameter ia = parameter.IndexArrays[i++];
-				if (pair.Value.Count() != ia.Size) {
-					throw new Exception(String.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", ia.Name));
+				IArrayParameter indexArray = parameter.IndexArrays[i++];
+				if (pair.Value.Count() != indexArray.Size) {
+					throw new Exception(String.Format("ISettingsAccess.AddTargetLookupTableSetting: The index array value length for {0} is incorrect", indexArray.Name));
 				}
-				TargetArraySetting1 ias = (TargetArraySetting1)setting.IndexArray(pair.Key);
-				ias.SetValue(pair.Value);
+				TargetArraySetting1 indexArraySetting = (TargetArraySetting1)setting.IndexArray(pair.Key);
+				indexArraySetting.SetValue(pair.Value);
 			}
 		}
 
