@@ -25,7 +25,7 @@ namespace Obtanix.Settings
         private readonly ISynchronizeInvoke _synchronizer;
         private readonly object _editSettingsWaitObject = new object();
         private Thread _conversionThread;
-        private Obtanix.SettingsConversion.IUserMessages _userMessages;
+        private IUserMessages _userMessages;
         private Action<SettingsFile> _conversionFinished;
         private Action<string> _conversionFailed;
 
