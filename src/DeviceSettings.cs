@@ -94,7 +94,7 @@ namespace Obtanix.Settings
                            + this._logicManagerParameters.Count + this._structureParameters.Count;
                 }
 
-                var setting_names = new List<ParameterName>();
+                var settingNames = new List<ParameterName>();
 
                 // get the list of names from all of the group descriptors
                 // this makes sure that parameters that are in multiple groups don't get double counted
@@ -108,15 +108,15 @@ namespace Obtanix.Settings
                             || this._logicManagerParameters.Contains(name)
                             || this._structureParameters.Contains(name))
                         {
-                            if (!setting_names.Contains(name))
+                            if (!settingNames.Contains(name))
                             {
-                                setting_names.Add(name);
+                                settingNames.Add(name);
                             }
                         }
                     }
                 }
 
-                return setting_names.Count;
+                return settingNames.Count;
             }
         }
 

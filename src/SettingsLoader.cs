@@ -129,7 +129,7 @@ namespace Obtanix.Settings
         {
             // Derived values and parameters without a value in the file are not written and are
             // reported as skipped.
-            return parameter == null ? false : !parameter.IsDerived && parameter.IsValued;
+            return parameter != null && !parameter.IsDerived && parameter.IsValued;
         }
 
         private SettingWrittenListener CreateListener(IParameter parameter, string identifier, Action<SettingWrittenListener> settingWrittenAction)

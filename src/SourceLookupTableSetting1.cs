@@ -24,11 +24,11 @@ namespace Obtanix.Settings
 		public IArraySetting1 IndexArray(string name)
 		{
 			IArrayParameter res = null;
-			foreach (IArrayParameter i in _setting.IndexArrays)
+			foreach (IArrayParameter indexArray in _setting.IndexArrays)
 			{
-				if (i.Descriptor.Name.ToString() == name)
+				if (indexArray.Descriptor.Name.ToString() == name)
 				{
-					res = i;
+					res = indexArray;
 				}
 			}
 			return new SourceArraySetting(res);

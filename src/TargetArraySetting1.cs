@@ -37,8 +37,8 @@ namespace Obtanix.Settings
 		/// </summary>
 		internal void SetValue(IEnumerable<IConvertible> values) {
 				List<TextValue> arrayValues = new List<TextValue>();
-				foreach (IConvertible i in values) {
-					arrayValues.Add(new TextValue(i.ToString()));
+				foreach (IConvertible value in values) {
+					arrayValues.Add(new TextValue(value.ToString()));
 				}
 				_setting.WriteValues(0, arrayValues.ToArray(), null, null);
 		}

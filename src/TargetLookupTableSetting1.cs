@@ -24,11 +24,11 @@ namespace Obtanix.Settings
 		/// </summary>
 		public IArraySetting1 IndexArray(string name)
 		{
-			foreach (IArrayParameter i in _setting.IndexArrays)
+			foreach (IArrayParameter indexArray in _setting.IndexArrays)
 			{
-				if (i.Descriptor.Name.ToString() == name)
+				if (indexArray.Descriptor.Name.ToString() == name)
 				{
-					return new TargetArraySetting1(i);
+					return new TargetArraySetting1(indexArray);
 				}
 			}
 			throw new Exception("Could not found Index array: " + name);
