@@ -9,7 +9,7 @@ namespace Obtanix.Settings
     public class ReadLookupTableOperation
     {
         private readonly LookupTableParameter _lookupTableParameter;
-        private System.Action<ReadLookupTableOperation> _finishedListener;
+        private Action<ReadLookupTableOperation> _finishedListener;
         private readonly ISettingsFile _settingsFile;
 
         private IArrayParameter _currentArray;
@@ -17,7 +17,7 @@ namespace Obtanix.Settings
         private readonly List<TextValue> _indexValues = new List<TextValue>();
         private TextValue _outputValue;
 
-        public ReadLookupTableOperation(ISettingsFile settingsFile, LookupTableParameter lookupTableParameter, int priority, System.Action<ReadLookupTableOperation> finishedListener)
+        public ReadLookupTableOperation(ISettingsFile settingsFile, LookupTableParameter lookupTableParameter, int priority, Action<ReadLookupTableOperation> finishedListener)
         {
             _settingsFile = settingsFile;
             _lookupTableParameter = lookupTableParameter;
@@ -26,7 +26,7 @@ namespace Obtanix.Settings
             SetCurrentArray(_lookupTableParameter.OutputArray);
         }
 
-        public ReadLookupTableOperation(ISettingsFile settingsFile, LookupTableParameter lookupTableParameter, System.Action<ReadLookupTableOperation> finishedListener)
+        public ReadLookupTableOperation(ISettingsFile settingsFile, LookupTableParameter lookupTableParameter, Action<ReadLookupTableOperation> finishedListener)
             : this(settingsFile, lookupTableParameter, 250, finishedListener)
         {
         }
@@ -98,7 +98,7 @@ namespace Obtanix.Settings
                 string errorMessage = _currentArray.IsHidden 
                                     ? _currentArray.Descriptor.CommunicationProperties.ToString()
                                     : _currentArray.Name.ToString();
-                System.Diagnostics.Trace.WriteLine(System.String.Format("Error reading lookup table array ({0}) {1}", errorMessage, ex.Message), "Save Settings");
+                System.Diagnostics.Trace.WriteLine(String.Format("Error reading lookup table array ({0}) {1}", errorMessage, ex.Message), "Save Settings");
                 SignalFinished(false);
                 _currentArray.ValueUpdated -= this.ArrayValuesUpdated;
                 return;
